@@ -86,12 +86,14 @@ public class ModernUninstaller : Form {
                     string smenu = Path.Combine(startmenu, menuLang.AppTitle + ".lnk"); if (File.Exists(smenu)) { try { File.Delete(smenu); } catch {} }
                 }
 
+                string installed = null;
+                try { using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\YouTubeDownloader")) { if (key != null) installed = key.GetValue("InstallLocation") as string; } } catch {}
                 Program.RegDel(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\YouTubeDownloader");
                 Program.RegDel(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{D3F982A1-5E4C-4B71-9C3E-812C45F20E77}_is1");
                 string current = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
                 string root = null;
 
-                if (current.IndexOf("YouTube Downloader", StringComparison.OrdinalIgnoreCase) >= 0) {
+                if (current.IndexOf("YouTube Downloader", StringComparison.OrdinalIgnoreCase) >= 0 && installed != null && current.Equals(installed.TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase)) {
                     root = current;
                 } else {
                     string fallback = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Programs", "YouTube Downloader");
@@ -99,7 +101,7 @@ public class ModernUninstaller : Form {
                 }
 
                 if (!string.IsNullOrEmpty(root)) {
-                    Process.Start(new ProcessStartInfo("cmd.exe", "/c timeout /t 1 /nobreak >nul & rd /s /q \"" + root + "\"") { WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true });
+                    this.FormClosed += (fs, fe) => { try { Process.Start(new ProcessStartInfo("cmd.exe", "/c timeout /t 1 /nobreak >nul & rd /s /q \"" + root + "\"") { WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true }); } catch {} };
                 }
             } catch {}
 
