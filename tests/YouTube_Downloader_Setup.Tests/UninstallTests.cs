@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -35,7 +34,7 @@ public class UninstallTests : SetupTest
             PumpUntil(() => action.Text == En.Finish);
             Assert.NotNull(Find<Label>(form, l => l.Text == En.UninstallDoneTitle));
             Stopwatch onDonePage = Stopwatch.StartNew();
-            while (onDonePage.ElapsedMilliseconds < 1500) { Application.DoEvents(); Thread.Sleep(10); }
+            PumpUntil(() => onDonePage.ElapsedMilliseconds >= 1500);
             Assert.True(Directory.Exists(folder), "removed while the uninstaller still runs from it");
             action.PerformClick();
         }
