@@ -23,7 +23,7 @@ public class UninstallTests : SetupTest
         Environment.SetEnvironmentVariable("PATH", stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
     }
 
-    // Clicks Uninstall, waits on the done page for longer than the removal's delay, then clicks Finish.
+    // Clicks Uninstall, waits on the done page for longer than the removal's delay, then clicks Finish and waits for the folder to go.
     private void Uninstall()
     {
         using (var form = new ModernUninstaller(En))
@@ -38,6 +38,7 @@ public class UninstallTests : SetupTest
             Assert.True(Directory.Exists(folder), "removed while the uninstaller still runs from it");
             action.PerformClick();
         }
+        PumpUntil(() => !Directory.Exists(folder));
     }
 
     [Fact]
@@ -52,7 +53,6 @@ public class UninstallTests : SetupTest
         Assert.Null(Registry.CurrentUser.OpenSubKey(UninstallKey));
         Assert.Null(Registry.CurrentUser.OpenSubKey(InnoKey));
         Assert.Empty(Directory.GetFiles(desktop, "*.lnk"));
-        PumpUntil(() => !Directory.Exists(folder));
     }
 
     [Fact]
@@ -66,7 +66,6 @@ public class UninstallTests : SetupTest
         setup.ApplicationBase = other + "/";
         try { Uninstall(); }
         finally { setup.ApplicationBase = appBase; }
-        PumpUntil(() => !Directory.Exists(folder));
         Assert.True(File.Exists(Path.Combine(other, "payload.zip")));
     }
 }
